@@ -23,14 +23,14 @@ namespace TestDataProvider
         private static async Task FillDatabaseWithNewRandomSuppliesAsync(int amount)
         {
             using var dbContext = await DatabaseContext.ConnectToUntestedDatabaseAndGetContextAsync();
-            using var materialTypeDAO = SupplyDAO.GetInstance(dbContext);
+            using var supplyDAO = SupplyDAO.GetInstance(dbContext);
 
             var mapper = ProfileMapper.GetMapper();
 
             // Each record is generated, mapped and inserted one at a time, awaiting each insert,
             // so the DAO sees one insert in flight and a failure stops the remaining records.
             for (int i = 0; i < amount; i++)
-                await materialTypeDAO.InsertAsync(mapper.Map<Supply>(SupplyRecordGenerator.GetRandomSupply(14, 18)));
+                await supplyDAO.InsertAsync(mapper.Map<Supply>(SupplyRecordGenerator.GetRandomSupply(14, 18)));
         }
     }
 
